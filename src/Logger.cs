@@ -764,7 +764,7 @@ namespace LogNut {
               var now = System.DateTime.Now;
               sb1.Append(now.DayOfWeek);
               sb1.Append(", ");
-              sb1.Append(LogRecord.GetTimeStamp(now, isShowingFractionsOfASecond: false));
+              sb1.Append(LogRecord.GetTimeStamp(now, includeFramesOfASecond: false));
               sb1.AppendLine(" ----------[ K-Frame Menu Log Start ]----------");
             }
           }

@@ -1,0 +1,9 @@
+namespace LogNut
+{
+    /// <summary>
+    /// The type of a logger.
+    /// </summary>
+    public interface ILog
+    {
+    }
+}
