@@ -616,7 +616,7 @@ namespace LogNut
             set
             {
                 // Zero means "use the limit". Any value above 1048576 (_logFileSizeLimit) is
-                // rejected, whatever the exception message says.
+                // rejected.
                 if (value == 0)
                 {
                     LogManager._maximumFileSize = LogManager._logFileSizeLimit;
@@ -627,14 +627,14 @@ namespace LogNut
                 }
                 else
                 {
-                    throw new ArgumentOutOfRangeException("The limit for LogManager.MaximumFileSize is UInt32.MaxValue - 2");
+                    throw new ArgumentOutOfRangeException("value", "The limit for LogManager.MaximumFileSize is " + LogManager._logFileSizeLimit);
                 }
             }
         }
 
         public static int MaxSizeRollBackups
         {
-            get { return _maxSizeRollBackups; }
+            get { return _registryOverride_MaxFileSizeBackups ?? _maxSizeRollBackups; }
             set { _maxSizeRollBackups = value; }
         }
 
@@ -694,10 +694,8 @@ namespace LogNut
 
         public static void SetToDefaults()
         {
-            // The filename and folder are reassigned their current values, not constants, so this
-            // only has the side effect of the filename setter: file output is turned on again.
-            LogManager.DefaultFileOutputFilename = LogManager._defaultFileOutputFilename;
-            LogManager.DefaultFileOutputFolder = LogManager._defaultFileOutputFolder;
+            LogManager.DefaultFileOutputFilename = "K-FrameLog.txt";
+            LogManager.DefaultFileOutputFolder = _defaultValueOfDefaultFileOutputFolder;
             LogManager.IsFileOutputEnabled = true;
             LogManager.IsDebugEnabled = true;
             LogManager.IsErrorEnabled = true;
@@ -713,10 +711,8 @@ namespace LogNut
             LogManager.IsSystemEventLogOutputEnabled = true;
             LogManager.IsTruncatingAtEachProgramRun = false;
             LogManager.IsWarnEnabled = true;
-            // Backups are reassigned their current value, so a value changed earlier stays in
-            // place.
             LogManager.MaximumFileSize = LogManager._logFileSizeLimit;
-            LogManager.MaxSizeRollBackups = LogManager._maxSizeRollBackups;
+            LogManager.MaxSizeRollBackups = 39;
             LogManager.FileRollingMode = RollingMode.Size;
             LogManager.TimeRollPoint = RollPoint.TopOfDay;
         }
@@ -781,11 +777,12 @@ namespace LogNut
                 QueueOfLogRecordsToSend.Enqueue(new LogSendRequest(logger, logRecord));
                 try
                 {
-                    // The source is created once, on the first queued record, and is reused after
-                    // that.
+                    // The source is created on the first queued record, and again on the first one
+                    // after Dispose has cancelled it.
                     if (_cancellationTokenSource == null)
                     {
                         _cancellationTokenSource = new CancellationTokenSource();
+                        _cancellationToken = _cancellationTokenSource.Token;
                     }
 
                     // A new sender task starts whenever the previous one is not in the Running
@@ -793,8 +790,6 @@ namespace LogNut
                     // the queue together; the lock in SendLogs keeps each dequeue whole.
                     if (_logTransmissionTask == null || _logTransmissionTask.Status != TaskStatus.Running)
                     {
-                        // The task is started with _cancellationToken, not with the token of the
-                        // source created above.
                         _logTransmissionTask = Task.Factory.StartNew(() => SendLogs(), _cancellationToken);
                     }
                 }
@@ -982,16 +977,15 @@ namespace LogNut
                 // background writing shared by all loggers.
                 if (isDisposing && _logTransmissionTask != null)
                 {
-                    if (_logTransmissionTask.Status == TaskStatus.Running)
+                    if (!_logTransmissionTask.IsCompleted)
                     {
                         if (_cancellationTokenSource != null)
                         {
                             _cancellationTokenSource.Cancel();
                             try
                             {
-                                // The wait is capped at one second. The task is disposed
-                                // afterwards even if it has not finished, and Task.Dispose throws
-                                // if the task has not completed.
+                                // The wait is capped at one second. A task that has not completed
+                                // by then is not disposed, since Task.Dispose would throw.
                                 _logTransmissionTask.Wait(1000);
                             }
                             catch (AggregateException x)
@@ -1001,9 +995,10 @@ namespace LogNut
                                     Console.WriteLine("in LogManager.Cleanup, innerException " + innerException.ToString());
                                 }
                             }
+                            _cancellationTokenSource = null;
                         }
                     }
-                    _logTransmissionTask.Dispose();
+                    if (_logTransmissionTask.IsCompleted) _logTransmissionTask.Dispose();
                     _logTransmissionTask = null;
                 }
             }
@@ -1088,8 +1083,6 @@ namespace LogNut
                 // under the lock below because a record may have been taken between the two reads.
                 while (QueueOfLogRecordsToSend.Count > 0)
                 {
-                    // _cancellationToken is never assigned from _cancellationTokenSource in this
-                    // class, so this check sees the default token unless it is set elsewhere.
                     if (_cancellationToken.IsCancellationRequested)
                     {
                         break;

@@ -1087,6 +1087,10 @@ namespace LogNut
           {
           result = RollingMode.Size;
           }
+        else if (rollingModeAsString == RollingMode.Roll.ToString())
+          {
+          result = RollingMode.Roll;
+          }
 
 
         return result;

@@ -433,7 +433,7 @@ namespace LogNut {
         } else if ((int)diff.TotalMinutes == 0) {
           sbElapsedTime.Append(diff.Seconds.ToString());
           sbElapsedTime.Append(".");
-          sbElapsedTime.Append(diff.Milliseconds.ToString());
+          sbElapsedTime.Append(diff.Milliseconds.ToString("D3"));
           sbElapsedTime.Append(" seconds");
         } else {
           // From one minute up, the span is shown as a time of day. For example, 90.5 seconds
@@ -640,11 +640,10 @@ namespace LogNut {
       using (NamedPipeServerStream pipeServer = new NamedPipeServerStream(_pipeName, PipeDirection.Out, NamedPipeServerStream.MaxAllowedServerInstances,
         PipeTransmissionMode.Byte, PipeOptions.Asynchronous)) {
         Console.WriteLine("Waiting for a Pipe connection...");
+        signal.Reset();
         pipeServer.BeginWaitForConnection((_) => {
           signal.Set();
         }, null);
-        // The signal is never reset, so after the first connection it stays set and later waits
-        // return at once.
         signal.WaitOne();
 
         Console.WriteLine("Client connected.");
@@ -781,11 +780,12 @@ namespace LogNut {
 
 
           // Truncation at program start happens only when the folder already existed. A folder
-          // created here is new and has nothing to truncate. The LogManager flag limits truncation
-          // to once per process across all loggers.
+          // created here is new and has nothing to truncate, so it counts as the run's truncation.
+          // The LogManager flag limits truncation to once per process across all loggers.
           if (!string.IsNullOrWhiteSpace(FileOutputFolder)) {
             if (!Directory.Exists(FileOutputFolder)) {
               Directory.CreateDirectory(FileOutputFolder);
+              LogManager._hasTruncatedLogFile = true;
             } else {
               if (LogManager.IsTruncatingAtEachProgramRun) {
                 if (!LogManager._hasTruncatedLogFile) {
