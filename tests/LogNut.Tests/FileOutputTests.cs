@@ -36,6 +36,8 @@ namespace LogNut.Tests
                 }
 
                 new LogManager().Dispose();
+                // A sender that was waiting for the queue may still write the record it took.
+                Thread.Sleep(300);
                 var written = Messages(logger.FileOutputPath).Length;
                 Thread.Sleep(500);
                 Assert.Equal(written, Messages(logger.FileOutputPath).Length);

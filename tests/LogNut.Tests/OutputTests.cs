@@ -84,20 +84,28 @@ namespace LogNut.Tests
             logger.IsConsoleOutputEnabled = false;
             logger.IsFileOutputEnabled = false;
             LogManager.IsAudioOutputEnabled = true;
-            var played = new List<string>();
-            foreach (var log in new Action<string>[] { logger.Log, logger.Debug, logger.Warn, logger.Error, logger.Fatal })
+            var logs = new Action<string>[] { logger.Debug, logger.Warn, logger.Error, logger.Fatal };
+            for (int i = -1; i < logs.Length; i++)
             {
                 foreach (var sound in sounds)
                 {
                     sound.Position = 1;
                 }
 
-                log("sound");
-                System.Threading.Thread.Sleep(300);
-                played.Add(string.Join(" ", levels.Where((level, i) => sounds[i].Position != 1)));
+                if (i < 0)
+                {
+                    logger.Log("no sound");
+                    System.Threading.Thread.Sleep(300);
+                }
+                else
+                {
+                    logs[i]("sound");
+                    WaitFor(() => sounds[i].Position == sounds[i].Length);
+                }
+
+                Assert.Equal(levels.Where((level, k) => k == i), levels.Where((level, k) => sounds[k].Position != 1));
             }
 
-            Assert.Equal(new[] { "", "Debug", "Warn", "Error", "Fatal" }, played);
             Assert.Equal(new[] { "Moog01.wav", "DrumHit2.wav", "DrumHit.wav", "BreakingGlass.wav" }, levels.Select(LogManager.SoundFileFor));
             Assert.Equal("", LogManager.SoundFileFor(LogRecordLevel.Info));
         }
