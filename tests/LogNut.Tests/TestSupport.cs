@@ -20,14 +20,17 @@ namespace LogNut.Tests
         private readonly StringWriter _console = new StringWriter();
         private readonly TextWriter _originalConsole = Console.Out;
 
-        static LogNutTest()
-        {
-            // Values left by an earlier run would override LogManager's settings.
-            Registry.CurrentUser.DeleteSubKeyTree(LogNutRegistry.The.BaseKeyPath, false);
-        }
+        private static bool _isRegistryCleared;
 
         protected LogNutTest()
         {
+            if (!_isRegistryCleared)
+            {
+                // Values left by an earlier run would override LogManager's settings.
+                _isRegistryCleared = true;
+                Registry.CurrentUser.DeleteSubKeyTree(LogNutRegistry.The.BaseKeyPath, false);
+            }
+
             Folder = Path.Combine(Path.GetTempPath(), "LogNutTests", Guid.NewGuid().ToString("N"));
             LogManager.SetToDefaults();
             LogManager.DefaultFileOutputFolder = Folder;
