@@ -106,6 +106,11 @@ namespace LogNut.Tests
                 Assert.Equal(levels.Where((level, k) => k == i), levels.Where((level, k) => sounds[k].Position != 1));
             }
 
+            sounds[1].Position = 1;
+            logger.IsAudioOutputEnabled = false;
+            logger.Warn("muted");
+            System.Threading.Thread.Sleep(300);
+            Assert.Equal(1, sounds[1].Position);
             Assert.Equal(new[] { "Moog01.wav", "DrumHit2.wav", "DrumHit.wav", "BreakingGlass.wav" }, levels.Select(LogManager.SoundFileFor));
             Assert.Equal("", LogManager.SoundFileFor(LogRecordLevel.Info));
         }
