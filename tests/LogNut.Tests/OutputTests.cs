@@ -42,7 +42,7 @@ namespace LogNut.Tests
         }
 
         [Fact]
-        public void EachRecordReachesItsOwnReaderOfThePipe()
+        public async Task EachRecordReachesItsOwnReaderOfThePipe()
         {
             var reader = Task.Run(() =>
             {
@@ -66,8 +66,8 @@ namespace LogNut.Tests
             logger.Log("first");
             logger.Warn("second");
 
-            Assert.True(reader.Wait(10000));
-            Assert.Equal(new[] { "first", "second" }, reader.Result);
+            Assert.Same(reader, await Task.WhenAny(reader, Task.Delay(10000)));
+            Assert.Equal(new[] { "first", "second" }, await reader);
             Assert.Throws<ArgumentException>(() => logger.SendToNamedPipe(""));
         }
 
