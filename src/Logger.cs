@@ -641,13 +641,15 @@ namespace LogNut {
         PipeTransmissionMode.Byte, PipeOptions.Asynchronous)) {
         Console.WriteLine("Waiting for a Pipe connection...");
         signal.Reset();
-        pipeServer.BeginWaitForConnection((_) => {
+        IAsyncResult connection = pipeServer.BeginWaitForConnection((_) => {
           signal.Set();
         }, null);
         signal.WaitOne();
 
         Console.WriteLine("Client connected.");
         try {
+          // The pipe can be written only once EndWaitForConnection has completed the connection.
+          pipeServer.EndWaitForConnection(connection);
           using (StreamWriter sw = new StreamWriter(pipeServer)) {
             sw.AutoFlush = true;
             sw.WriteLine(message);
@@ -746,12 +748,15 @@ namespace LogNut {
       // Can turn logging for this logger off independently of LogManager's logging flag.
       // Nullable so that a setting of null is equivalent to a setting of true, for file logging.
       if (!_isFileOutputEnabled.HasValue || _isFileOutputEnabled.Value) {
-        if (LogManager.IsFileOutputEnabled) {
+        // The file lock is held from here, so that no other writer truncates, rolls or writes the
+        // files between this record's checks and its write.
+        if (LogManager.IsFileOutputEnabled) lock (_logFileWriteLockObject) {
         
           // Output the trace to the file.
           // To accomplish this, we first need to get each piece of log data
           // then format it.
           StringBuilder sb1 = new StringBuilder();
+          bool isFirstFileOutputOfRun = LogManager._isFirstFileOutput;
           // The run header is written only once per process, by whichever logger first reaches
           // file output, because the flag lives on LogManager.
           if (LogManager._isFirstFileOutput) {
@@ -779,19 +784,18 @@ namespace LogNut {
           string recordToFile = sb1.ToString();
 
 
-          // Truncation at program start happens only when the folder already existed. A folder
-          // created here is new and has nothing to truncate, so it counts as the run's truncation.
+          // Truncation at program start happens only when the folder already existed, or when
+          // there is none and the file is in the current directory. A folder created here is new
+          // and has nothing to truncate, so it counts as the run's truncation.
           // The LogManager flag limits truncation to once per process across all loggers.
-          if (!string.IsNullOrWhiteSpace(FileOutputFolder)) {
-            if (!Directory.Exists(FileOutputFolder)) {
-              Directory.CreateDirectory(FileOutputFolder);
-              LogManager._hasTruncatedLogFile = true;
-            } else {
-              if (LogManager.IsTruncatingAtEachProgramRun) {
-                if (!LogManager._hasTruncatedLogFile) {
-                  this.TruncateLogFile();
-                  LogManager._hasTruncatedLogFile = true;
-                }
+          if (!string.IsNullOrWhiteSpace(FileOutputFolder) && !Directory.Exists(FileOutputFolder)) {
+            Directory.CreateDirectory(FileOutputFolder);
+            LogManager._hasTruncatedLogFile = true;
+          } else {
+            if (LogManager.IsTruncatingAtEachProgramRun) {
+              if (!LogManager._hasTruncatedLogFile) {
+                this.TruncateLogFile();
+                LogManager._hasTruncatedLogFile = true;
               }
             }
           }
@@ -800,9 +804,11 @@ namespace LogNut {
 
           FileMode fileOpenMode = FileMode.Append;
           if (LogManager.FileRollingMode == RollingMode.Roll) {
-            // FileMode.Create empties an existing file, so in this mode every write replaces the
-            // file and only the latest record remains.
-            fileOpenMode = FileMode.Create;
+            // FileMode.Create empties an existing file, so in this mode the first write of each
+            // run replaces the file and the later ones append to it.
+            if (isFirstFileOutputOfRun) {
+              fileOpenMode = FileMode.Create;
+            }
           } else if (LogManager.FileRollingMode == RollingMode.Size) {
             //== Roll the log file when it reaches a given size,
             // Determine size of proposed log record.
@@ -876,32 +882,33 @@ namespace LogNut {
                 DateTime now = System.DateTime.Now;
 
                 if (LogManager.TimeRollPoint == RollPoint.TopOfHour) {
-                  // Only the hour field is compared, so a write at 14:xx and one at 15:xx fall in
-                  // different periods.
-                  if (lastFileWriteTime.Hour != now.Hour) {
+                  // The date and the hour are compared, so a write at 14:xx and one at 15:xx, or
+                  // at 14:xx on another day, fall in different periods.
+                  if (lastFileWriteTime.Date != now.Date || lastFileWriteTime.Hour != now.Hour) {
                     fileOpenMode = FileMode.CreateNew;
                   }
                 } else if (LogManager.TimeRollPoint == RollPoint.TopOfDay) {
-                  // DayOfYear alone is compared, so any change of calendar day counts as a new
+                  // The whole date is compared, so any change of calendar day counts as a new
                   // period.
-                  if (lastFileWriteTime.DayOfYear != now.DayOfYear) {
+                  if (lastFileWriteTime.Date != now.Date) {
                     fileOpenMode = FileMode.CreateNew;
                   }
                 } else if (LogManager.TimeRollPoint == RollPoint.TopOfWeek) {
                   CultureInfo myCI = CultureInfo.CurrentUICulture;
                   // Weeks are counted under the current UI culture's calendar. Weeks start on
                   // Sunday, and the first week is the first full one, so days before that first
-                  // Sunday belong to the last week of the year before.
+                  // Sunday belong to the last week of the year before. Writes seven or more days
+                  // apart are in different weeks even when their week numbers match.
                   int lastWriteWeek = myCI.Calendar.GetWeekOfYear(lastFileWriteTime, CalendarWeekRule.FirstFullWeek, DayOfWeek.Sunday);
                   int nowWeek = myCI.Calendar.GetWeekOfYear(now, CalendarWeekRule.FirstFullWeek, DayOfWeek.Sunday);
 
-                  if (nowWeek != lastWriteWeek) {
+                  if (nowWeek != lastWriteWeek || (now - lastFileWriteTime).TotalDays >= 7) {
                     fileOpenMode = FileMode.CreateNew;
                   }
                 } else if (LogManager.TimeRollPoint == RollPoint.TopOfMonth) {
                   int lastWriteMonth = lastFileWriteTime.Month;
                   int nowMonth = now.Month;
-                  if (nowMonth != lastWriteMonth) {
+                  if (nowMonth != lastWriteMonth || now.Year != lastFileWriteTime.Year) {
                     fileOpenMode = FileMode.CreateNew;
                   }
                 }

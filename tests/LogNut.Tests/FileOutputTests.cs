@@ -92,8 +92,20 @@ namespace LogNut.Tests
             LogManager.FileRollingMode = RollingMode.Roll;
             logger.Log("record 6");
             logger.Log("record 7");
-            Assert.Equal(new[] { "record 7" }, Messages(path));
+            Assert.Equal(new[] { "record 5", "record 6", "record 7" }, Messages(path));
             Assert.Equal(new[] { "record 3" }, Messages(LogManager.FilenameForSizeRollBackup(path, 2)));
+
+            RunInNewProgram(() =>
+            {
+                LogManager.FileRollingMode = RollingMode.Roll;
+                var rolled = LogManager.GetLogger("Rolled");
+                rolled.IsAsynchronous = false;
+                rolled.FileOutputFolder = Input;
+                File.WriteAllText(rolled.FileOutputPath, "earlier run¶\n");
+                rolled.Log("first");
+                rolled.Log("second");
+                Assert.Equal(new[] { "first", "second" }, Messages(rolled.FileOutputPath));
+            });
         }
 
         [Fact]
@@ -114,12 +126,20 @@ namespace LogNut.Tests
 
                 Assert.Equal(new[] { "new" }, Messages(path));
                 Assert.Equal(new[] { "old" }, Messages(LogManager.FilenameForTimeRollBackup(path, lastWrite)));
+
+                // The calendar repeats after 28 years: the same hour, day, week and month.
+                var yearsAgo = DateTime.Now.AddYears(-28);
+                File.SetLastWriteTime(path, yearsAgo);
+                logger.Log("newer");
+                Assert.Equal(new[] { "newer" }, Messages(path));
+                Assert.Equal(new[] { "new" }, Messages(LogManager.FilenameForTimeRollBackup(path, yearsAgo)));
+                File.Delete(LogManager.FilenameForTimeRollBackup(path, yearsAgo));
             }
 
             LogManager.TimeRollPoint = RollPoint.FirstRunOfProgram;
             File.SetLastWriteTime(path, DateTime.Now.AddDays(-40));
             logger.Log("same file");
-            Assert.Equal(new[] { "new", "same file" }, Messages(path));
+            Assert.Equal(new[] { "newer", "same file" }, Messages(path));
         }
 
         [Fact]
