@@ -172,9 +172,11 @@ namespace LogNut
                 LogNutRegistry.The.EnsureLogNutRegistryTreeExists();
             }
 
-            // The lazy creation is not locked; concurrent first calls may each build a Logger, and
-            // only the last one is kept.
-            if (defaultLogger == null) defaultLogger = new Logger();
+            // The lazy creation is locked, so concurrent first calls all get the same Logger.
+            lock (_loggerListLockObject)
+            {
+                if (defaultLogger == null) defaultLogger = new Logger();
+            }
             return defaultLogger;
         }
 
